@@ -104,7 +104,7 @@ namespace ExcelSync
 		public void ChangeAccount()
 		{
 			//启动新实例
-			string fileName = Assembly.GetExecutingAssembly().Location;
+			string fileName = Environment.ProcessPath;
 			// The new instance is started before this one shuts down.
 			Process.Start(fileName);
 			//关闭当前实例
@@ -142,7 +142,7 @@ namespace ExcelSync
 				consumer.Shutdown += (object model, ShutdownEventArgs ea) =>
 				{
 				};
-				consumer.Received += (object model, BasicDeliverEventArgs ea) =>
+				consumer.Received += (object sender, BasicDeliverEventArgs ea) =>
 				{
 					// The body buffer is only valid during this handler, so it is copied out
 					// before anything else reads it.
@@ -169,6 +169,10 @@ namespace ExcelSync
 						});
 					}
 					bool isData = Tmodel.mark == "1";
+					if (!isData)
+					{
+						channel.BasicAck(ea.DeliveryTag, multiple: false);
+					}
 					if (isData)
 					{
 						// The record is stamped with local receive time, and isExpred false marks
@@ -202,9 +206,10 @@ namespace ExcelSync
 									SqlHelper.Db.Insertable(syncModel).ExecuteCommand();
 									LogWin.addLog(syncModel);
 								}
-								// The ack comes only after both database writes have succeeded.
-								channel.BasicAck(ea.DeliveryTag, multiple: false);
 							}
+							// The ack comes only after the database writes have succeeded; a record
+							// that is already stored is acked too, so it does not hold the queue.
+							channel.BasicAck(ea.DeliveryTag, multiple: false);
 						}
 						catch (Exception ex)
 						{
@@ -275,7 +280,7 @@ namespace ExcelSync
 				consumer.Shutdown += (object model, ShutdownEventArgs ea) =>
 				{
 				};
-				consumer.Received += (object model, BasicDeliverEventArgs ea) =>
+				consumer.Received += (object sender, BasicDeliverEventArgs ea) =>
 				{
 					var tempbody = ea.Body.ToArray(); // copy or deserialise the data here
 					basicDeliverEventArgs = ea;
@@ -298,6 +303,10 @@ namespace ExcelSync
 						});
 					}
 					bool isData = Tmodel.mark == "1";
+					if (!isData)
+					{
+						channel.BasicAck(ea.DeliveryTag, multiple: false);
+					}
 					if (isData)
 					{
 						Tmodel.CreateTime = DateTime.Now;
@@ -324,8 +333,8 @@ namespace ExcelSync
 									SqlHelper.Db.Insertable(syncModel).ExecuteCommand();
 									LogWin.addLog(syncModel);
 								}
-								channel.BasicAck(ea.DeliveryTag, multiple: false);
 							}
+							channel.BasicAck(ea.DeliveryTag, multiple: false);
 						}
 						catch (Exception ex)
 						{
@@ -370,7 +379,7 @@ namespace ExcelSync
 			}
 		}
 
-		public void SaveExcel(ExportType exportType, DateTime? start, DateTime? end)
+		public void SaveExcel(ExportType exportType, DateTime? start = null, DateTime? end = null)
 		{
 			// The export runs off the UI thread, so every tip and the final database update go
 			// through the Dispatcher.
@@ -389,9 +398,9 @@ namespace ExcelSync
 				else
 				{
 					path = setModel.SetVal;
-					if (exportType == ExportType.INSTANTExcel || exportType == ExportType.TasklExcel)
+					if (exportType == ExportType.NormalExcel || exportType == ExportType.INSTANTExcel || exportType == ExportType.TasklExcel)
 					{
-						// Instant and timed exports share one file per day, named yyyyMMdd.xlsm.
+						// Normal, instant and timed exports share one file per day, named yyyyMMdd.xlsm.
 						// Rows are appended to it on every run instead of replacing them.
 						name = DateTime.Now.ToString("yyyyMMdd") + ".xlsm";
 					}
@@ -508,7 +517,7 @@ namespace ExcelSync
 								//处理数据
 
 								List<TbModel> list = new List<TbModel>();
-								if (exportType == ExportType.TasklExcel || exportType == ExportType.INSTANTExcel)
+								if (exportType == ExportType.NormalExcel || exportType == ExportType.TasklExcel || exportType == ExportType.INSTANTExcel)
 								{
 									list = SqlHelper.Db.Queryable<TbModel>().Where(p => p.isExpred == false || p.isExpred == null).ToList();
 								}
@@ -621,13 +630,13 @@ namespace ExcelSync
 							}
 
 
-							// The isExpred flags are written back only for exports that are not
-							// timed, and only those show the completion tip.
+							// The isExpred flags are written back for every export; only exports
+							// that are not timed show the completion tip.
+							SqlHelper.Db.Fastest<TbModel>().BulkUpdate(updatelist);
 							if (exportType != ExportType.TasklExcel)
 							{
 								this.Dispatcher.Invoke(() =>
 								{
-									SqlHelper.Db.Fastest<TbModel>().BulkUpdate(updatelist);
 									TipWindow.Show2Seconds("导出完成");
 								});
 							}

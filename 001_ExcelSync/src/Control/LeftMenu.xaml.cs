@@ -1,7 +1,5 @@
 using ExcelSync.Control;
-using ExcelSync.Control.BasicInfo;
 using HandyControl.Data;
-using HandyControl.Tools;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -26,7 +24,7 @@ namespace ExcelSync.Control
         {
             e.Handled = true; // 设置为true，阻止默认的页面跳转行为
 
-            string header = e.Info.Header.ToString();
+            string header = ((HandyControl.Controls.SideMenuItem)e.Info).Header.ToString();
 
             switch (header)
             {

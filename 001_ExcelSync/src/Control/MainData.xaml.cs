@@ -1,6 +1,5 @@
 using ExcelSync.Common;
 using ExcelSync.Models;
-using HandyControl.Tools.Extension;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -489,7 +488,7 @@ namespace ExcelSync.Control
                     if (Uri.TryCreate(infomodel.info_url.Trim(), UriKind.Absolute, out infoUri)
                         && (infoUri.Scheme == Uri.UriSchemeHttp || infoUri.Scheme == Uri.UriSchemeHttps))
                     {
-                        System.Diagnostics.Process.Start(infoUri.AbsoluteUri);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(infoUri.AbsoluteUri) { UseShellExecute = true });
                     }
                 }
             }
