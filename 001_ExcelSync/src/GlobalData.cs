@@ -17,8 +17,8 @@ namespace ExcelSync
         public static InitModel InitModel = new InitModel();
         public static List<TagsInfo> tagsInfo = new List<TagsInfo>();
 
-        public static MainWindow mainWindow = null;
-        public static LoginWindow loginWindow = null;
+        public static MainWindow mainWindow;
+        public static LoginWindow loginWindow;
         // 定时任务，键为任务名
         public static Dictionary<string, IScheduler> schedulerDic = new Dictionary<string, IScheduler>();
 

@@ -48,18 +48,25 @@ namespace ExcelSync.Common
                 Keyboard.Type(VirtualKeyShort.ENTER);
                 Thread.Sleep(1000);
 
-                // 剪贴板只能在界面（STA）线程上设置
-                System.Windows.Application.Current.Dispatcher.Invoke(() =>
-                {
-                    var files = new StringCollection();
-                    files.Add(filePath);
-                    System.Windows.Clipboard.SetFileDropList(files);
-                });
+                CopyFileToClipboard(filePath);
                 Keyboard.TypeSimultaneously(VirtualKeyShort.CONTROL, VirtualKeyShort.KEY_V);
                 Thread.Sleep(1000);
                 Keyboard.Type(VirtualKeyShort.ENTER);
                 Logger.Info("已发送文件给 " + wxName + "：" + filePath);
             }
+        }
+
+        /// <summary>
+        /// 剪贴板只能在界面（STA）线程上设置，定时任务的线程不是
+        /// </summary>
+        private static void CopyFileToClipboard(string filePath)
+        {
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            {
+                var files = new StringCollection();
+                files.Add(filePath);
+                System.Windows.Clipboard.SetFileDropList(files);
+            });
         }
     }
 }
