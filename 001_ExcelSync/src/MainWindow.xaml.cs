@@ -169,10 +169,6 @@ namespace ExcelSync
 						});
 					}
 					bool isData = Tmodel.mark == "1";
-					if (!isData)
-					{
-						channel.BasicAck(ea.DeliveryTag, multiple: false);
-					}
 					if (isData)
 					{
 						// The record is stamped with local receive time, and isExpred false marks
@@ -221,6 +217,10 @@ namespace ExcelSync
 								channel.BasicNack(ea.DeliveryTag, false, true);
 							}
 						}
+					}
+					else
+					{
+						channel.BasicAck(ea.DeliveryTag, multiple: false);
 					}
 				};
 				// When the connection shuts down, the handler builds a fresh connection and
@@ -303,10 +303,6 @@ namespace ExcelSync
 						});
 					}
 					bool isData = Tmodel.mark == "1";
-					if (!isData)
-					{
-						channel.BasicAck(ea.DeliveryTag, multiple: false);
-					}
 					if (isData)
 					{
 						Tmodel.CreateTime = DateTime.Now;
@@ -343,6 +339,10 @@ namespace ExcelSync
 								channel.BasicNack(ea.DeliveryTag, false, true);
 							}
 						}
+					}
+					else
+					{
+						channel.BasicAck(ea.DeliveryTag, multiple: false);
 					}
 				};
 				rabbitmqConnection.ConnectionShutdown += MyOnConnectionShutdown;
@@ -381,8 +381,7 @@ namespace ExcelSync
 
 		public void SaveExcel(ExportType exportType, DateTime? start = null, DateTime? end = null)
 		{
-			// The export runs off the UI thread, so every tip and the final database update go
-			// through the Dispatcher.
+			// The export runs off the UI thread, so every tip goes through the Dispatcher.
 			Task.Run(() =>
 			{
 				ExcelPackage.LicenseContext = OfficeOpenXml.LicenseContext.Commercial;
