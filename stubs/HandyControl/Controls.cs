@@ -42,6 +42,7 @@ namespace HandyControl.Controls
         {
             Loaded += (s, e) => Show();
             Unloaded += (s, e) => Remove();
+            Application.Current.Exit += (s, e) => Remove();
         }
 
         public string Text { get; set; }
@@ -66,7 +67,6 @@ namespace HandyControl.Controls
                     ContextMenu.IsOpen = true;
                 }
             };
-            Application.Current.Exit += (s, e) => Remove();
         }
 
         private void Remove()

@@ -103,15 +103,17 @@ namespace SqlSugar
             using (var conn = new SqliteConnection(connectionString))
             {
                 conn.Open();
-                using (var cmd = Command(conn, "SELECT * FROM \"" + typeof(T).Name + "\"", new object[0]))
+                using (var cmd = Command(conn, "SELECT * FROM " + Table<T>.Name, new object[0]))
                 using (var reader = cmd.ExecuteReader())
                 {
+                    // The property of each column, looked up once for all rows.
+                    var props = Enumerable.Range(0, reader.FieldCount).Select(i => typeof(T).GetProperty(reader.GetName(i))).ToArray();
                     while (reader.Read())
                     {
                         var entity = new T();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            var prop = typeof(T).GetProperty(reader.GetName(i));
+                            var prop = props[i];
                             if (prop == null || !prop.CanWrite || reader.IsDBNull(i))
                                 continue;
                             var type = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
