@@ -1,35 +1,14 @@
-using ExcelSync.Models;
-using Newtonsoft.Json;
 using Quartz;
-using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace ExcelSync
 {
-    public class GlobalData
+    // 共用部分（domainUrl、loginUser、InitModel、SaveSeting 等）在 Update.GlobalData
+    public class GlobalData : Update.GlobalData
     {
-        public static string domainUrl = "https://www.update-service.example";
-        public static UserInfo loginUser = null;
-        public static string ExecutionDirectory = AppDomain.CurrentDomain.BaseDirectory;
-
-        // 静态字段初始化为空对象以确保非空
-        public static InitModel InitModel = new InitModel();
-        public static List<TagsInfo> tagsInfo = new List<TagsInfo>();
-
         public static MainWindow mainWindow;
         public static LoginWindow loginWindow;
         // 定时任务，键为任务名
         public static Dictionary<string, IScheduler> schedulerDic = new Dictionary<string, IScheduler>();
-
-        /// <summary>
-        /// 保存设置到 Init.json，下次启动时读取
-        /// </summary>
-        public static void SaveSeting(InitModel init)
-        {
-            string path = ExecutionDirectory + "/Init.json";
-            File.WriteAllText(path, JsonConvert.SerializeObject(init));
-            InitModel = init;
-        }
     }
 }

@@ -1,4 +1,5 @@
 using ExcelSync.Models;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,11 +19,7 @@ namespace Update
         public static void SaveSeting(InitModel init)
         {
             string path = ExecutionDirectory + "/Init.json";
-
-            if (!File.Exists(path))
-            {
-                File.Create(path).Close();
-            }
+            File.WriteAllText(path, JsonConvert.SerializeObject(init));
             InitModel = init;
         }
     }
