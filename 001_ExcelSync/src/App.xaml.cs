@@ -1,5 +1,4 @@
 using ExcelSync.Common;
-using ExcelSync.Models;
 using System.Windows;
 
 namespace ExcelSync
@@ -13,12 +12,7 @@ namespace ExcelSync
         {
             base.OnStartup(e);
             //创建本地数据表
-            SqlHelper.Db.CodeFirst.InitTables<TbModel>();
-            SqlHelper.Db.CodeFirst.InitTables<SyncModel>();
-            SqlHelper.Db.CodeFirst.InitTables<SysSetModel>();
-            SqlHelper.Db.CodeFirst.InitTables<TimeValModel>();
-            SqlHelper.Db.CodeFirst.InitTables<TimeVal2Model>();
-            SqlHelper.Db.CodeFirst.InitTables<TimeVal3Model>();
+            SqlHelper.InitTables();
         }
     }
 }

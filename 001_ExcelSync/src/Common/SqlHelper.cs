@@ -1,3 +1,4 @@
+using ExcelSync.Models;
 using SqlSugar;
 
 using System;
@@ -21,5 +22,18 @@ namespace ExcelSync.Common
                 Console.WriteLine(sql);
             };
         });
+
+        /// <summary>
+        /// 创建本地数据表（启动时调用）
+        /// </summary>
+        public static void InitTables()
+        {
+            Db.CodeFirst.InitTables<TbModel>();
+            Db.CodeFirst.InitTables<SyncModel>();
+            Db.CodeFirst.InitTables<SysSetModel>();
+            Db.CodeFirst.InitTables<TimeValModel>();
+            Db.CodeFirst.InitTables<TimeVal2Model>();
+            Db.CodeFirst.InitTables<TimeVal3Model>();
+        }
     }
 }

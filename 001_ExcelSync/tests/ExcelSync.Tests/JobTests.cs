@@ -17,13 +17,8 @@ namespace ExcelSync.Tests
     {
         public JobTests()
         {
-            // The tables as App creates them at start, emptied for each test.
-            SqlHelper.Db.CodeFirst.InitTables<TbModel>();
-            SqlHelper.Db.CodeFirst.InitTables<SyncModel>();
-            SqlHelper.Db.CodeFirst.InitTables<SysSetModel>();
-            SqlHelper.Db.CodeFirst.InitTables<TimeValModel>();
-            SqlHelper.Db.CodeFirst.InitTables<TimeVal2Model>();
-            SqlHelper.Db.CodeFirst.InitTables<TimeVal3Model>();
+            // The tables that App creates at start, emptied for each test.
+            SqlHelper.InitTables();
             SqlHelper.Db.Deleteable<TbModel>().ExecuteCommand();
             SqlHelper.Db.Deleteable<SyncModel>().ExecuteCommand();
             SqlHelper.Db.Deleteable<SysSetModel>().ExecuteCommand();
