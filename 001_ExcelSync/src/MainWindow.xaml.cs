@@ -64,22 +64,23 @@ namespace ExcelSync
 				//检测消息队列
 				listenRabbitMQ();
 
+				// 一个时间排程失败不影响其余时间的排程
 				List<TimeValModel> listTimes = SqlHelper.Db.Queryable<TimeValModel>().ToList();
 				foreach (var item in listTimes)
 				{
-					ScheduleJob(item.jobName, item.time, 1);
+					try { ScheduleJob(item.jobName, item.time, 1); } catch (Exception ex) { Logger.Error(ex); }
 				}
 
 				var listTimes2 = SqlHelper.Db.Queryable<TimeVal2Model>().ToList();
 				foreach (var item in listTimes2)
 				{
-					ScheduleJob(item.jobName, item.time, 0);
+					try { ScheduleJob(item.jobName, item.time, 0); } catch (Exception ex) { Logger.Error(ex); }
 				}
 
 				var listTimes3 = SqlHelper.Db.Queryable<TimeVal3Model>().ToList();
 				foreach (var item in listTimes3)
 				{
-					ScheduleJob(item.jobName, item.time, 2);
+					try { ScheduleJob(item.jobName, item.time, 2); } catch (Exception ex) { Logger.Error(ex); }
 				}
 			}
 			catch (Exception ex)
@@ -124,8 +125,8 @@ namespace ExcelSync
 				factory.VirtualHost = "comsync";
 				factory.HostName = "mq.sync-service.example";
 				factory.AutomaticRecoveryEnabled = true; // 设置自动重连
-				factory.RequestedHeartbeat = new TimeSpan(10);
-				factory.NetworkRecoveryInterval = new TimeSpan(10);
+				factory.RequestedHeartbeat = TimeSpan.FromSeconds(10);
+				factory.NetworkRecoveryInterval = TimeSpan.FromSeconds(10);
 				Confactory = factory;
 				rabbitmqConnection = factory.CreateConnection();
 				var channel = rabbitmqConnection.CreateModel();
@@ -135,9 +136,6 @@ namespace ExcelSync
 				// acked or nacked, so records are handled one at a time.
 				channel.BasicQos((uint)0, 1, false);
 				EventingBasicConsumer consumer = new EventingBasicConsumer(channel);
-				// With autoAck off, each message stays on the broker until BasicAck is called for
-				// it below.
-				consumerTag = channel.BasicConsume(exchangeName, autoAck: false, consumer: consumer);
 
 				consumer.Shutdown += (object model, ShutdownEventArgs ea) =>
 				{
@@ -223,6 +221,10 @@ namespace ExcelSync
 						channel.BasicAck(ea.DeliveryTag, multiple: false);
 					}
 				};
+				// With autoAck off, each message stays on the broker until BasicAck is called for
+				// it above. Consuming starts only once Received is attached, so no delivery that is
+				// already waiting goes unhandled.
+				consumerTag = channel.BasicConsume(exchangeName, autoAck: false, consumer: consumer);
 				// When the connection shuts down, the handler builds a fresh connection and
 				// consumer and subscribes itself again.
 				rabbitmqConnection.ConnectionShutdown += MyOnConnectionShutdown;
@@ -238,6 +240,12 @@ namespace ExcelSync
 							rabbitmqConnection = Confactory.CreateConnection();
 							rabbitmqchannel = rabbitmqConnection.CreateModel();
 						}
+					}
+					// 没有连上消息队列：提示用户，并在恢复间隔后重新监听
+					if (rabbitmqchannel == null || rabbitmqchannel.IsClosed)
+					{
+						TipWindow.Show2Seconds("消息队列连接失败，稍后自动重试");
+						Task.Delay(Confactory.NetworkRecoveryInterval).ContinueWith(t => listenRabbitMQ());
 					}
 				}
 			}
@@ -256,6 +264,11 @@ namespace ExcelSync
 				}
 
 
+				// 程序自己关闭的连接（同步后重新监听）由调用方重建，这里不再另建一个
+				if (reason.Initiator == ShutdownInitiator.Application)
+				{
+					return;
+				}
 				// This rebuilds the same connection settings and queue name as listenRabbitMQ.
 				var exchangeName = GlobalData.loginUser.queuename + ".private";
 				ConnectionFactory factory = new ConnectionFactory();
@@ -265,18 +278,19 @@ namespace ExcelSync
 				factory.VirtualHost = "comsync";
 				factory.HostName = "mq.sync-service.example";
 				factory.AutomaticRecoveryEnabled = true; // 设置自动重连
-				factory.RequestedHeartbeat = new TimeSpan(10);
-				factory.NetworkRecoveryInterval = new TimeSpan(10);
+				factory.RequestedHeartbeat = TimeSpan.FromSeconds(10);
+				factory.NetworkRecoveryInterval = TimeSpan.FromSeconds(10);
 
 
 				// Any failure while rebuilding closes the partly built channel and connection in
-				// the catch below.
+				// the catch below; the old connection then keeps recovering by itself.
+				var oldConnection = rabbitmqConnection;
 				rabbitmqConnection = factory.CreateConnection();
 				var channel = rabbitmqConnection.CreateModel();
 
 				rabbitmqchannel = channel;
+				channel.BasicQos((uint)0, 1, false);
 				EventingBasicConsumer consumer = new EventingBasicConsumer(channel);
-				consumerTag = channel.BasicConsume(exchangeName, autoAck: false, consumer: consumer);
 				consumer.Shutdown += (object model, ShutdownEventArgs ea) =>
 				{
 				};
@@ -345,7 +359,10 @@ namespace ExcelSync
 						channel.BasicAck(ea.DeliveryTag, multiple: false);
 					}
 				};
+				consumerTag = channel.BasicConsume(exchangeName, autoAck: false, consumer: consumer);
 				rabbitmqConnection.ConnectionShutdown += MyOnConnectionShutdown;
+				// 新连接已建好：关闭旧连接，停止它的自动重连，免得两个连接各带一个消费者
+				oldConnection.Dispose();
 			}
 			catch (Exception ex)
 			{
