@@ -580,7 +580,8 @@ namespace ExcelSync
 											sheet.Cells[row, 1].Style.Font.SetFromFont("", 11, false, false, false, false);
 											sheet.Cells[row, 2].Value = item.info_title;
 											sheet.Cells[row, 2].Style.Font.SetFromFont("", 11, false, false, false, false);
-											if (!string.IsNullOrEmpty(item.info_url))
+											// Only an absolute link becomes a hyperlink; a relative one stays plain text.
+											if (Uri.TryCreate(item.info_url, UriKind.Absolute, out _))
 											{
 												sheet.Cells[row, 2].Hyperlink = new ExcelHyperLink(item.info_url, UriKind.Absolute);
 												sheet.Cells[row, 2].Style.Font.Color.SetColor(1, 0, 0, 153);
@@ -607,24 +608,16 @@ namespace ExcelSync
 							}
 							catch (Exception ex)
 							{
-								try
+								// 写入失败：不保存只写了一部分的文件，不改导出标记，并告知导出失败
+								Logger.Error(ex);
+								if (exportType != ExportType.TasklExcel)
 								{
-									package.SaveAs(new FileInfo(path));
-								}
-								catch (Exception ne)
-								{
-									if (exportType != ExportType.TasklExcel)
+									this.Dispatcher.Invoke(() =>
 									{
-										if (ne.Message.Contains("正由另一进程使用"))
-										{
-											this.Dispatcher.Invoke(() =>
-											{
-												TipWindow.Show2Seconds("导出文件被占用，请关闭文件后重试");
-											});
-										}
-									}
+										TipWindow.Show2Seconds("导出失败：" + ex.Message);
+									});
 								}
-
+								return;
 							}
 
 							try
@@ -643,6 +636,8 @@ namespace ExcelSync
 										});
 									}
 								}
+								// 没有保存成功：不改导出标记，也不提示导出完成
+								return;
 							}
 
 
