@@ -73,7 +73,7 @@ namespace ExcelSync
             }
             catch (Exception ex)
             {
-
+                Logger.Error(ex);
             }
 
 
@@ -105,7 +105,15 @@ namespace ExcelSync
                     // On a day with no exported workbook, nothing is sent.
                     if (File.Exists(pathStr))
                     {
-                        WXHelper.SendWxWin(item.SetVal, pathStr);
+                        // 发给一个联系人失败时记下错误，其余联系人照常发送
+                        try
+                        {
+                            WXHelper.SendWxWin(item.SetVal, pathStr);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error(ex);
+                        }
                     }
                 }
 

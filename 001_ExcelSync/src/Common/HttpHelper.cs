@@ -72,8 +72,9 @@ namespace ExcelSync.Common
                     return users;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex);
                 return null;
             }
         }

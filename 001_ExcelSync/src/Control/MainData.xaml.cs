@@ -88,16 +88,23 @@ namespace ExcelSync.Control
 
         private void dyqCom_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // 条件变了，回到第一页，旧页码可能超出新的页数
+            pagenumber = 1;
+            pageFen.PageIndex = 1;
             loadData();
         }
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            pagenumber = 1;
+            pageFen.PageIndex = 1;
             loadData();
         }
 
         private void fycom_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            pagenumber = 1;
+            pageFen.PageIndex = 1;
             loadData();
         }
         //加载数据
@@ -200,7 +207,7 @@ namespace ExcelSync.Control
         /// <summary>
         /// Asks the server to sync the selected tag, or every push-enabled tag when "全部" is chosen,
         /// then restarts the queue listener and logs a sync record. Any exception is logged and
-        /// swallowed.
+        /// shown as a failed sync.
         /// </summary>
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
@@ -309,6 +316,7 @@ namespace ExcelSync.Control
             catch (Exception ex)
             {
                 Common.Logger.Error(ex);
+                TipWindow.Show2Seconds("同步失败！", null);
             }
         }
 
@@ -346,7 +354,7 @@ namespace ExcelSync.Control
                         //关闭RabbitMQ
                         var mainWindow = Window.GetWindow(this) as MainWindow;
                         // No null check on mainWindow or rabbitmqConnection here, so a missing
-                        // window or connection raises an exception that the catch only logs.
+                        // window or connection raises an exception that the catch logs and shows.
                         if (mainWindow.rabbitmqchannel != null && !mainWindow.rabbitmqchannel.IsClosed)
                         {
                             if (mainWindow.basicDeliverEventArgs != null)
@@ -387,6 +395,7 @@ namespace ExcelSync.Control
             catch (Exception ex)
             {
                 Common.Logger.Error(ex);
+                TipWindow.Show2Seconds("同步失败！", null);
             }
         }
         //查找
