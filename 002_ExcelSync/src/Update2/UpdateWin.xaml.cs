@@ -61,7 +61,18 @@ namespace Update2
         {
             Task.Run(()=> {
 
+                try
+                {
                     getVerision();
+                }
+                catch (Exception ex)
+                {
+                    // 检查或下载失败时在窗口里给出结果
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        txtDownLoadSpeed.Text = "更新失败：" + ex.Message;
+                    }));
+                }
                  
             });
         }
@@ -115,9 +126,10 @@ namespace Update2
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                MessageBox.Show(e.Message);
+                // 替换中途失败时交给调用方提示，不再删除更新包、启动只替换了一半的程序
+                throw;
             }
         }
 
@@ -138,7 +150,7 @@ namespace Update2
 
 
                 HttpWebRequest myrequest = (HttpWebRequest)WebRequest.Create(URL);
-                HttpWebResponse myresponse = (HttpWebResponse)myrequest.GetResponse();
+                using HttpWebResponse myresponse = (HttpWebResponse)myrequest.GetResponse();
                 long totalBytes = myresponse.ContentLength;  //文件大小 
 
                 if (prog != null)
@@ -148,16 +160,17 @@ namespace Update2
                         prog.Maximum = (int)totalBytes;
                     }));
                 }
-                Stream st = myresponse.GetResponseStream();  //读取文件流
+                using Stream st = myresponse.GetResponseStream();  //读取文件流
 
-                FileStream so = new FileStream(savePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                using FileStream so = new FileStream(savePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                 long totalDownloadedByte = 0;   //已下载大小
                 byte[] by = new byte[1024];
                 int osize = st.Read(by, 0, (int)by.Length);
                 string last = "0 KB/s";
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
-                while (osize > 0 && totalBytes > totalDownloadedByte)
+                // 没有给出长度（-1）时读到流末尾为止
+                while (osize > 0 && (totalBytes < 0 || totalBytes > totalDownloadedByte))
                 {
                     totalDownloadedByte = osize + totalDownloadedByte;   //已下载大小
                     so.Write(by, 0, osize);
@@ -218,13 +231,23 @@ namespace Update2
                 so.Close();
                 st.Close();
 
+                // 没有给出长度时读完即下载完成；给出了长度而没有收全则是下载失败
+                if (totalBytes < 0)
+                {
+                    percent = 100;
+                }
+                else if (totalDownloadedByte < totalBytes)
+                {
+                    throw new IOException("下载未完成");
+                }
+
                 //百分比达到100时，认为是下载成功了，解压文件
                 if (percent >= 100)
                 {
                     System.Threading.Thread.Sleep(1000);
                     if (!String.IsNullOrWhiteSpace(_updatePath))
                     {
-                        ZipFile.ExtractToDirectory(savePath, _updatePath + "\\");
+                        ZipFile.ExtractToDirectory(savePath, _updatePath + "\\", true);
 
 
                         this.Dispatcher.Invoke(new Action(() =>
