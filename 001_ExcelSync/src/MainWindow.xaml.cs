@@ -134,7 +134,7 @@ namespace ExcelSync
 				rabbitmqchannel = channel;
 				// Prefetch of 1 means the broker holds back the next delivery until this one is
 				// acked or nacked, so records are handled one at a time.
-				channel.BasicQos((uint)0, 1, false);
+				channel.BasicQos(0, 1, false);
 				EventingBasicConsumer consumer = new EventingBasicConsumer(channel);
 
 				consumer.Shutdown += (object model, ShutdownEventArgs ea) =>
@@ -289,7 +289,7 @@ namespace ExcelSync
 				var channel = rabbitmqConnection.CreateModel();
 
 				rabbitmqchannel = channel;
-				channel.BasicQos((uint)0, 1, false);
+				channel.BasicQos(0, 1, false);
 				EventingBasicConsumer consumer = new EventingBasicConsumer(channel);
 				consumer.Shutdown += (object model, ShutdownEventArgs ea) =>
 				{
@@ -496,8 +496,7 @@ namespace ExcelSync
 				{
 					File.Copy(tempfile, path);
 				}
-				var isfileIn = IsFileInUse(path);
-				if (isfileIn)
+				if (IsFileInUse(path))
 				{
 					if (exportType != ExportType.TasklExcel)
 					{
@@ -663,8 +662,7 @@ namespace ExcelSync
 
 		private ExcelWorksheet GetSheetByName(ExcelPackage package, string name)
 		{
-			var worksheet = package.Workbook.Worksheets[name];
-			return worksheet;
+			return package.Workbook.Worksheets[name];
 		}
 
 		/// <summary>

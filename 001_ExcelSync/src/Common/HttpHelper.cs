@@ -30,8 +30,7 @@ namespace ExcelSync.Common
             var content = new FormUrlEncodedContent(data);
             HttpResponseMessage response = httpClient.PostAsync(url, content).Result;
             var responseString = response.Content.ReadAsStringAsync().Result;
-            T resData = (T)JsonConvert.DeserializeObject<T>(responseString);
-            return resData;
+            return JsonConvert.DeserializeObject<T>(responseString);
         }
         public static T Post<T>(string url)
         {
@@ -47,8 +46,7 @@ namespace ExcelSync.Common
             }
             HttpResponseMessage response = httpClient.PostAsync(url, null).Result;
             var responseString = response.Content.ReadAsStringAsync().Result;
-            T resData = (T)JsonConvert.DeserializeObject<T>(responseString);
-            return resData;
+            return JsonConvert.DeserializeObject<T>(responseString);
         }
         public static ResData<T> PostAsync<T>(string url, object parms = null)
         {
@@ -60,16 +58,14 @@ namespace ExcelSync.Common
                                          .WithHeader("Satoken", GlobalData.loginUser.token)
                                          .PostJsonAsync(parms).ReceiveString();
                     string res = task.Result;
-                    ResData<T> users = JsonConvert.DeserializeObject<ResData<T>>(res);
-                    return users;
+                    return JsonConvert.DeserializeObject<ResData<T>>(res);
                 }
                 else
                 {
                     var task = (GlobalData.domainUrl + url).PostJsonAsync(
                     parms).ReceiveString();
                     string res = task.Result;
-                    ResData<T> users = JsonConvert.DeserializeObject<ResData<T>>(res);
-                    return users;
+                    return JsonConvert.DeserializeObject<ResData<T>>(res);
                 }
             }
             catch (Exception ex)

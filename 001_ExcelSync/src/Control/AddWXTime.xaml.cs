@@ -146,7 +146,6 @@ namespace ExcelSync.Control
         {
             var tag = (Tag)sender;
             int primaryKey = (int)tag.Tag;
-            var timeModel = SqlHelper.Db.Queryable<SysSetModel>().Where(p => p.Id == primaryKey).First();
             SqlHelper.Db.Deleteable<SysSetModel>().Where(p => p.Id == primaryKey).ExecuteCommand();
         }
     }

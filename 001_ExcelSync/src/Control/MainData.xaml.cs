@@ -531,9 +531,7 @@ namespace ExcelSync.Control
             TimeSpan timeSpan = inputTime - timestampStartTime;
 
             // 将毫秒数取整为整数，并返回
-            long timestamp = (long)timeSpan.TotalMilliseconds;
-
-            return timestamp;
+            return (long)timeSpan.TotalMilliseconds;
         }
 
         /// <summary>

@@ -165,7 +165,7 @@ namespace Update2
                 using FileStream so = new FileStream(savePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                 long totalDownloadedByte = 0;   //已下载大小
                 byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, (int)by.Length);
+                int osize = st.Read(by, 0, by.Length);
                 string last = "0 KB/s";
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
@@ -183,8 +183,8 @@ namespace Update2
                         }));
                     }
 
-                    osize = st.Read(by, 0, (int)by.Length);
-                    percent = (float)totalDownloadedByte / (float)totalBytes * 100;
+                    osize = st.Read(by, 0, by.Length);
+                    percent = (float)totalDownloadedByte / totalBytes * 100;
                     percent = (float)Math.Round(percent, 2);
 
                     //接受1s更新一次下载速度
@@ -199,9 +199,7 @@ namespace Update2
                         System.Threading.Thread.Sleep(600);
                     }
 
-                    var temp = TotalMilliseconds - LastMilliseconds;
-
-                    if (temp >= 1000)
+                    if (TotalMilliseconds - LastMilliseconds >= 1000)
                     {
                         var str = (((int)totalDownloadedByte - oldDownTotal) / 1024f);
 
@@ -277,9 +275,7 @@ namespace Update2
                     }
 
                     // 指定要访问的文件路径
-                    string startPath = "";
-
-                    startPath = AppDomain.CurrentDomain.BaseDirectory.Substring(0, pos) + "\\ExcelSync.exe";
+                    string startPath = AppDomain.CurrentDomain.BaseDirectory.Substring(0, pos) + "\\ExcelSync.exe";
 
 
                     if (System.IO.File.Exists(startPath))
