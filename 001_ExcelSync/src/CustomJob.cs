@@ -28,8 +28,8 @@ namespace ExcelSync
             {
                 // Only tags with ispush set take part. Names are joined and then split on commas,
                 // so a tag name containing a comma becomes two tags.
-                string taskStr = string.Join(",", GlobalData.tagsInfo.Where(p => p.ispush).Select(p => p.tagname).ToArray());
-                if (string.IsNullOrEmpty(taskStr))
+                string tags = string.Join(",", GlobalData.tagsInfo.Where(p => p.ispush).Select(p => p.tagname).ToArray());
+                if (string.IsNullOrEmpty(tags))
                 {
                     // Even with no pushed tags, a row with zero nums and an empty taskId is
                     // logged, so every run leaves a record.
@@ -40,7 +40,7 @@ namespace ExcelSync
                     return Task.CompletedTask;
                 }
                 List<SyncParm > syncParms = new List<SyncParm>();
-                string[] tagSz = taskStr.Split(',');
+                string[] tagSz = tags.Split(',');
                 for (int i = 0; i < tagSz.Length; i++)
                 {
                     string tag = tagSz[i];
@@ -65,10 +65,10 @@ namespace ExcelSync
                 // row.
                 if (data.mark == 0)
                 {
-                    SyncModel tbModel = new SyncModel();
-                    tbModel.nums = 0; tbModel.SyncTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    tbModel.taskId = data.taskId;
-                    SqlHelper.Db.Insertable<SyncModel>(tbModel).ExecuteCommand();
+                    SyncModel syncModel = new SyncModel();
+                    syncModel.nums = 0; syncModel.SyncTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    syncModel.taskId = data.taskId;
+                    SqlHelper.Db.Insertable<SyncModel>(syncModel).ExecuteCommand();
                 }
             }
             catch (Exception ex)

@@ -117,7 +117,7 @@ namespace ExcelSync
 		{
 			try
 			{
-				var exchangeName = GlobalData.loginUser.queuename + ".private";
+				var queueName = GlobalData.loginUser.queuename + ".private";
 				ConnectionFactory factory = new ConnectionFactory();
 				factory.UserName = "<RABBITMQ_USERNAME>";
 				factory.Port = 5672;
@@ -148,9 +148,9 @@ namespace ExcelSync
 					basicDeliverEventArgs = ea;
 					var mssage = Encoding.UTF8.GetString(tempbody);
 					TbModel Tmodel = System.Text.Json.JsonSerializer.Deserialize<TbModel>(mssage);
-					bool isZero = Tmodel.mark == "0";
-					bool isEmpty = Tmodel.mark == "2";
-					if (isEmpty)
+					bool isNoNewData = Tmodel.mark == "0";
+					bool isLimitReached = Tmodel.mark == "2";
+					if (isLimitReached)
 					{
 						// Received is raised on a client thread, not the UI thread, so the tip
 						// window has to be shown through the Dispatcher.
@@ -159,7 +159,7 @@ namespace ExcelSync
 							TipWindow.Show2Seconds("当前已到达账号今日限额，为避免重要信息遗漏，请您适当修改订阅器规则或更换其他账号继续同步");
 						});
 					}
-					if (isZero)
+					if (isNoNewData)
 					{
 						this.Dispatcher.Invoke(() =>
 						{
@@ -224,7 +224,7 @@ namespace ExcelSync
 				// With autoAck off, each message stays on the broker until BasicAck is called for
 				// it above. Consuming starts only once Received is attached, so no delivery that is
 				// already waiting goes unhandled.
-				consumerTag = channel.BasicConsume(exchangeName, autoAck: false, consumer: consumer);
+				consumerTag = channel.BasicConsume(queueName, autoAck: false, consumer: consumer);
 				// When the connection shuts down, the handler builds a fresh connection and
 				// consumer and subscribes itself again.
 				rabbitmqConnection.ConnectionShutdown += MyOnConnectionShutdown;
@@ -270,7 +270,7 @@ namespace ExcelSync
 					return;
 				}
 				// This rebuilds the same connection settings and queue name as listenRabbitMQ.
-				var exchangeName = GlobalData.loginUser.queuename + ".private";
+				var queueName = GlobalData.loginUser.queuename + ".private";
 				ConnectionFactory factory = new ConnectionFactory();
 				factory.UserName = "<RABBITMQ_USERNAME>";
 				factory.Port = 5672;
@@ -300,16 +300,16 @@ namespace ExcelSync
 					basicDeliverEventArgs = ea;
 					var mssage = Encoding.UTF8.GetString(tempbody);
 					TbModel Tmodel = System.Text.Json.JsonSerializer.Deserialize<TbModel>(mssage);
-					bool isZero = Tmodel.mark == "0";
-					bool isEmpty = Tmodel.mark == "2";
-					if (isEmpty)
+					bool isNoNewData = Tmodel.mark == "0";
+					bool isLimitReached = Tmodel.mark == "2";
+					if (isLimitReached)
 					{
 						this.Dispatcher.Invoke(() =>
 						{
 							TipWindow.Show2Seconds("当前已到达账号今日限额，为避免重要信息遗漏，请您适当修改订阅器规则或更换其他账号继续同步");
 						});
 					}
-					if (isZero)
+					if (isNoNewData)
 					{
 						this.Dispatcher.Invoke(() =>
 						{
@@ -359,7 +359,7 @@ namespace ExcelSync
 						channel.BasicAck(ea.DeliveryTag, multiple: false);
 					}
 				};
-				consumerTag = channel.BasicConsume(exchangeName, autoAck: false, consumer: consumer);
+				consumerTag = channel.BasicConsume(queueName, autoAck: false, consumer: consumer);
 				rabbitmqConnection.ConnectionShutdown += MyOnConnectionShutdown;
 				// 新连接已建好：关闭旧连接，停止它的自动重连，免得两个连接各带一个消费者
 				oldConnection.Dispose();
@@ -402,7 +402,7 @@ namespace ExcelSync
 			Task.Run(() =>
 			{
 				ExcelPackage.LicenseContext = OfficeOpenXml.LicenseContext.Commercial;
-				string tempfile = GlobalData.ExecutionDirectory + "/ExcelTemlp/vba模板.xlsm";
+				string templatePath = GlobalData.ExecutionDirectory + "/ExcelTemlp/vba模板.xlsm";
 				var path = "";
 				var name = "";
 				SysSetModel setModel = SqlHelper.Db.Queryable<SysSetModel>().Where(p => p.SetKey == "ExclePath").First();
@@ -494,7 +494,7 @@ namespace ExcelSync
 				// sheet layout carry over.
 				if (!File.Exists(path))
 				{
-					File.Copy(tempfile, path);
+					File.Copy(templatePath, path);
 				}
 				if (IsFileInUse(path))
 				{
@@ -509,10 +509,10 @@ namespace ExcelSync
 				else
 				{
 					List<TbModel> updatelist = new List<TbModel>();
-					FileInfo file = new FileInfo(tempfile);
-					// newPackage is the template. Its sheet 0 seeds the "全部" sheet, and sheet 1
-					// seeds each category sheet.
-					using (ExcelPackage newPackage = new ExcelPackage(file))
+					FileInfo file = new FileInfo(templatePath);
+					// The template's sheet 0 seeds the "全部" sheet, and its sheet 1 seeds each
+					// category sheet.
+					using (ExcelPackage templatePackage = new ExcelPackage(file))
 					{
 						FileInfo newFile = new FileInfo(path);
 						using (ExcelPackage package = new ExcelPackage(newFile))
@@ -525,7 +525,7 @@ namespace ExcelSync
 							var worksheet = GetSheetByName(package, "全部");
 							if (worksheet == null)
 							{
-								worksheet = package.Workbook.Worksheets.Add("全部", newPackage.Workbook.Worksheets[0]);
+								worksheet = package.Workbook.Worksheets.Add("全部", templatePackage.Workbook.Worksheets[0]);
 							}
 							try
 							{
@@ -567,7 +567,7 @@ namespace ExcelSync
 										// skipped.
 										if (sheet == null && !string.IsNullOrEmpty(type))
 										{
-											sheet = package.Workbook.Worksheets.Add(type, newPackage.Workbook.Worksheets[1]);
+											sheet = package.Workbook.Worksheets.Add(type, templatePackage.Workbook.Worksheets[1]);
 										}
 										if (sheet != null)
 										{
@@ -670,9 +670,9 @@ namespace ExcelSync
 		/// </summary>
 		/// <param name="jobName"></param>
 		/// <param name="time"></param>
-		/// <param name="isSyncTime"></param>
+		/// <param name="jobType"></param>
 		/// <returns></returns>
-		public IScheduler ScheduleJob(string jobName, string time, int isSyncTime)
+		public IScheduler ScheduleJob(string jobName, string time, int jobType)
 		{
 			// time must be "H:m:s" with three numeric parts, otherwise parsing throws and no job
 			// is scheduled.
@@ -684,13 +684,13 @@ namespace ExcelSync
 			IJobDetail job = null;
 			// 0 maps to CustomJob2, 1 to CustomJob, and any other value to CustomJob3. This
 			// matches how MainWindow_Loaded passes the three time tables.
-			if (isSyncTime == 0)
+			if (jobType == 0)
 			{
 				job = JobBuilder.Create<CustomJob2>()
 				.WithIdentity(jobName, "group1")
 				.Build();
 			}
-			else if (isSyncTime == 1)
+			else if (jobType == 1)
 			{
 				job = JobBuilder.Create<CustomJob>()
 			.WithIdentity(jobName, "group1")

@@ -15,7 +15,7 @@ namespace ExcelSync.Control
     public partial class AddTime : System.Windows.Window
     {
         /// <summary>
-        /// Window for managing the daily sync times: each tag is one saved time, and closing a tag
+        /// Window for managing the daily export times: each tag is one saved time, and closing a tag
         /// removes both its row and its scheduled job.
         /// </summary>
         public AddTime()
@@ -27,7 +27,7 @@ namespace ExcelSync.Control
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Adding a time requires an export folder, since a scheduled sync would have nowhere
+            // Adding a time requires an export folder, since a scheduled export would have nowhere
             // to write without the ExclePath setting.
             var exclePath = SqlHelper.Db.Queryable<SysSetModel>().Where(p => p.SetKey == "ExclePath").First();
             if (exclePath == null)
@@ -35,10 +35,10 @@ namespace ExcelSync.Control
                 TipWindow.Show2Seconds("请先设置Excel导出路径");
                 return;
             }
-            var num = SqlHelper.Db.Queryable<TimeValModel>().ToList();
+            var times = SqlHelper.Db.Queryable<TimeValModel>().ToList();
             // At most three times are kept; the count comes from the stored rows, not from the
             // tags on screen.
-            if (num.Count() >= 3)
+            if (times.Count() >= 3)
             {
                 TipWindow.Show2Seconds("定时同步最多设置3个时间节点");
                 return;

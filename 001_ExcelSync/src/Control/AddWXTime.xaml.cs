@@ -95,7 +95,7 @@ namespace ExcelSync.Control
             }
 
 
-            // Contact tags get Tag_Closed1, which deletes only the setting row. No job is tied to
+            // Contact tags get WxNameTag_Closed, which deletes only the setting row. No job is tied to
             // a contact.
             var wxModels = SqlHelper.Db.Queryable<SysSetModel>().Where(p=>p.SetKey == "WxName").ToList();
             foreach (var item in wxModels)
@@ -103,7 +103,7 @@ namespace ExcelSync.Control
                 Tag _tag = new Tag();
                 _tag.Content = item.SetVal;
                 _tag.Margin = new Thickness(5, 5, 0, 0);
-                _tag.Closed += Tag_Closed1;
+                _tag.Closed += WxNameTag_Closed;
                 _tag.Tag = item.Id;
                 xcontion2.Items.Add(_tag);
             }
@@ -128,7 +128,7 @@ namespace ExcelSync.Control
             Tag _tag = new Tag();
             _tag.Content = userName.Text;
             _tag.Margin = new Thickness(5, 5, 0, 0);
-            _tag.Closed += Tag_Closed1;
+            _tag.Closed += WxNameTag_Closed;
             xcontion2.Items.Add(_tag);
             SysSetModel model = new SysSetModel();
             model.SetVal = userName.Text;
@@ -142,7 +142,7 @@ namespace ExcelSync.Control
         /// Removing the contact tag deletes its SysSetModel row, so later send runs find no
         /// contact.
         /// </summary>
-        private void Tag_Closed1(object sender, EventArgs e)
+        private void WxNameTag_Closed(object sender, EventArgs e)
         {
             var tag = (Tag)sender;
             int primaryKey = (int)tag.Tag;

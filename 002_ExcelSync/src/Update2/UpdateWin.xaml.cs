@@ -201,16 +201,16 @@ namespace Update2
 
                     if (TotalMilliseconds - LastMilliseconds >= 1000)
                     {
-                        var str = (((int)totalDownloadedByte - oldDownTotal) / 1024f);
+                        var speedKb = (((int)totalDownloadedByte - oldDownTotal) / 1024f);
 
 
-                        if (str >= 1024)
+                        if (speedKb >= 1024)
                         {
-                            last = (float)Math.Round(str / 1024, 2) + " M/s";
+                            last = (float)Math.Round(speedKb / 1024, 2) + " M/s";
                         }
                         else
                         {
-                            last = str + " KB/s";
+                            last = speedKb + " KB/s";
                         }
 
                         this.Dispatcher.Invoke(new Action(() =>
