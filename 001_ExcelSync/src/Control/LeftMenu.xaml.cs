@@ -99,9 +99,8 @@ namespace ExcelSync.Control
         private void item12_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             AboutWin win = new AboutWin();
-            AboutWinModel model = new AboutWinModel();
             // Each opening gets a new model.
-            win.DataContext = model;
+            win.DataContext = new AboutWinModel();
             win.Owner = GlobalData.mainWindow;
             win.Show();
         }

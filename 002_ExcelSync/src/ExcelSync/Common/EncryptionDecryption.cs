@@ -30,8 +30,7 @@ namespace ExcelSync.Common
                         cs.FlushFinalBlock();
                     }
 
-                    string result = Convert.ToBase64String(ms.ToArray());
-                    return result;
+                    return Convert.ToBase64String(ms.ToArray());
                 }
             }
         }
@@ -56,8 +55,7 @@ namespace ExcelSync.Common
                         cs.FlushFinalBlock();
                     }
 
-                    string strResult = System.Text.Encoding.Default.GetString(ms.ToArray());
-                    return strResult;
+                    return System.Text.Encoding.Default.GetString(ms.ToArray());
                 }
             }
         }
