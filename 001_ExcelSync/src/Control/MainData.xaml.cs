@@ -130,7 +130,7 @@ namespace ExcelSync.Control
             // Index 0 is "全部"; any other index keeps only rows created since local midnight today.
             var comallindex = comallj.SelectedIndex;
             // Page size comes from the combo index: 0 -> 100, 1 -> 200, 2 -> 300 rows.
-            var fysl = (fycom.SelectedIndex + 1) * 100;
+            var fysl = (fycom.SelectedIndex + 1) * pageSize;
             if (type == 0)
             {
                 DataList = SqlHelper.Db.Queryable<TbModel>()
